@@ -422,7 +422,7 @@ namespace DataExchange
                                 + Converter(termParts[0])
                                 + @" \right)");
                         }
-                        else if (current.Equals(Functions.Arch))
+                        else if (current.Equals(Functions.Arth))
                         {
                             sb.Append(@"\operatorname{arctanh} \left( "
                                 + Converter(termParts[0])
@@ -782,7 +782,7 @@ namespace DataExchange
                             sb.Append(@"\," + SessionProfile.ArgumentsSeparator + @"\,");
                             sb.Append(Converter(termParts[1]));
                             sb.Append(@"\," + SessionProfile.ArgumentsSeparator + @"\,");
-                            sb.Append(Converter(termParts[3]) + @"\\");
+                            sb.Append(Converter(termParts[2]) + @"\\");
                             sb.Append(@"& \quad "
                                 + Converter(termParts[3]) + @"\\");
                             sb.Append(@"\end{split}");
