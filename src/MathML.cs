@@ -850,15 +850,12 @@ namespace DataExchange
                         // we put the indexing after the variable
                         if (term.StartsWith("~")) // force vector/matrix representation
                         {
-                            sb.Append("<mi mathvariant=\"bold\">");
-                            sb.Append(CorrectName(term.Substring(1)));
+                            sb.Append(CorrectName(term.Substring(1)).Replace("<mi>", "<mi mathvariant=\"bold\">"));
                         }
                         else
                         {
-                            sb.Append("<mi>");
                             sb.Append(CorrectName(term));
                         }
-                        sb.Append("</mi>");
                         sb.Append("<mfenced open=\"(\" close=\")\"><mrow>");
                         sb.Append(Converter(terms2[0]));
 
