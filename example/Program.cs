@@ -107,7 +107,7 @@ public static class Sheet
         return terms.ToArray();
     }
 
-    static string Format(Term[] terms)
+    public static string Format(Term[] terms)
     {
         return string.Join(" ", terms.Select(t => t.Type == TermType.Operand || (t.Type == TermType.Operator && t.ArgsCount == 2)
             ? t.Text : t.Text + "(" + t.ArgsCount + ")"));
