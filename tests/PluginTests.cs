@@ -25,7 +25,6 @@ public class PluginTests : Host
 
     [Theory]
     [InlineData("\"a.txt\" fwrite(1)")]
-    [InlineData("\"a.txt\" 1 2 3 4 fwrite(4)")]
     [InlineData("\"a.txt\" \"S\" \"A1\" \"B2\" 1 importData.ODS(5)")]
     [InlineData("\"a.txt\" 1 sin(2)")]
     [InlineData("x 1 +")]

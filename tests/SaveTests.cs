@@ -17,7 +17,7 @@ public class SaveTests : Host
         string tex = File.ReadAllText(Save(".tex", action, false, Math("x 1 :")));
         Assert.Contains(language, tex);
         Assert.Contains(symbol, tex);
-        Assert.Contains(environment + "\r\nx \\defeq 1", tex.Replace("\n", "\r\n").Replace("\r\r", "\r"));
+        Assert.Contains(environment + System.Environment.NewLine + "x \\defeq 1", tex);
     }
 
     [Fact]
