@@ -41,7 +41,7 @@ namespace DataExchange.Export
         }
 
         /// <summary>The content.xml of a formula document; the .odt save embeds the same.</summary>
-        public static byte[] Content(string mathML)
+        internal static byte[] Content(string mathML)
         {
             return Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\"?>"
                 + "<math xmlns=\"http://www.w3.org/1998/Math/MathML\" display=\"block\"><mrow>" + mathML + "</mrow></math>");
