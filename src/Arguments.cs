@@ -29,14 +29,12 @@ namespace DataExchange
         }
 
         /// <summary>
-        /// The cells of a matrix argument, row by row, and its number of columns; an argument
+        /// The cells of a matrix, row by row, and its number of columns; an argument
         /// that is not a matrix ends in an exception.
         /// </summary>
-        public static Term[][] Cells(Term[] arg, ref Store store, out int columns)
+        public static Term[][] Cells(Term[] terms, out int columns)
         {
-            Term[] terms = Computation.Preprocessing(arg, ref store);
-            Term root = terms[terms.Length - 1];
-            if (root.Type != TermType.Function || root.Text != Functions.Mat || root.ArgsCount < 3)
+            if (!IsMatrix(terms))
                 throw new ArgumentException("The data argument must be a matrix.");
             int number;
             Term[][] parts = Expression.Split(terms, terms.Length - 1, out number);
@@ -44,6 +42,12 @@ namespace DataExchange
             Term[][] cells = new Term[parts.Length - 2][];
             Array.Copy(parts, cells, cells.Length);
             return cells;
+        }
+
+        public static bool IsMatrix(Term[] terms)
+        {
+            Term root = terms[terms.Length - 1];
+            return root.Type == TermType.Function && root.Text == Functions.Mat && root.ArgsCount > 2;
         }
 
         public static bool IsString(Term[] terms)

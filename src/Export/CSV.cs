@@ -29,7 +29,7 @@ namespace DataExchange.Export
             string file = Arguments.File(args[0], ref store);
             string separator = root.ArgsCount == 3 ? Arguments.Text(args[2], ref store) : ",";
             int columns;
-            Term[][] cells = Arguments.Cells(args[1], ref store, out columns);
+            Term[][] cells = Arguments.Cells(Computation.Preprocessing(args[1], ref store), out columns);
 
             StringBuilder csv = new StringBuilder();
             for (int i = 0; i < cells.Length; i += columns)

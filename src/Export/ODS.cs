@@ -30,7 +30,7 @@ namespace DataExchange.Export
             string file = Arguments.File(args[0], ref store);
             string sheet = root.ArgsCount == 3 ? Arguments.Text(args[2], ref store) : "Sheet1";
             int columns;
-            Term[][] cells = Arguments.Cells(args[1], ref store, out columns);
+            Term[][] cells = Arguments.Cells(Computation.Preprocessing(args[1], ref store), out columns);
 
             StringBuilder content = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?>"
                 + "<office:document-content xmlns:office=\"urn:oasis:names:tc:opendocument:xmlns:office:1.0\""

@@ -30,11 +30,11 @@ namespace DataExchange.Export
             string mode = root.ArgsCount == 3 ? Arguments.Text(args[2], ref store) : "w";
             Term[] data = Computation.Preprocessing(args[1], ref store);
             string text;
-            if (data[data.Length - 1].Text == Functions.Mat && data[data.Length - 1].Type == TermType.Function)
+            if (Arguments.IsMatrix(data))
             {
                 // A matrix is written one row per line, its cells separated by a tab.
                 int columns;
-                Term[][] cells = Arguments.Cells(data, ref store, out columns);
+                Term[][] cells = Arguments.Cells(data, out columns);
                 List<string> lines = new List<string>();
                 for (int i = 0; i < cells.Length; i += columns)
                 {
