@@ -582,7 +582,7 @@ namespace DataExchange
                         {
                             // The second argument is the base, shown as a subscript. The first is
                             // the operand, shown in parentheses.
-                            sb.Append(@"<msub><mi>log</mi><mrow><mi>" + Converter(terms2[1]) + "</mi></mrow></msub>");
+                            sb.Append(@"<msub><mi>log</mi><mrow>" + Converter(terms2[1]) + "</mrow></msub>");
                             sb.Append(@"<mrow><mfenced open=""("" close="")""><mrow>");
                             sb.Append(Converter(terms2[0]));
                             sb.Append(@"</mrow></mfenced></mrow>");

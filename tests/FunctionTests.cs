@@ -84,6 +84,8 @@ public class FunctionTests : Host
         string typed = Entry("typed.odf", "content.xml", out names);
         Assert.Contains("<msqrt><mrow><msup><mrow><mi>x</mi></mrow><mrow><mn>2</mn></mrow></msup></mrow></msqrt>", typed);
         Assert.Contains("<mn>3</mn>", Entry("evaluated.odf", "content.xml", out names));
+        Call("\"log.odf\" x 2 log(2) exportData.ODF(2)");
+        Assert.Contains("<msub><mi>log</mi><mrow><mn>2</mn></mrow></msub>", Entry("log.odf", "content.xml", out names));
         Assert.Equal("application/vnd.oasis.opendocument.formula", Entry("typed.odf", "mimetype", out names));
         using (ZipFile zip = new ZipFile("typed.odf"))
             Assert.Equal(CompressionMethod.Stored, zip[0].CompressionMethod);
