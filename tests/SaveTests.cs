@@ -99,7 +99,7 @@ public class SaveTests : Host
         string path = null;
         WithDialog("ODT_Dialog", control => {
             ((CheckBox)control("cbEvaluateEquations")).Checked = true;
-            ((CheckBox)control("cbImageForText")).Checked = false;
+            ((CheckBox)control("cbImageForText")).Checked = true;
             ((CheckBox)control("cbEnableSaving")).Checked = true;
         }, () => path = Save(".odt", null, false, OdtSheet()));
 

@@ -63,8 +63,8 @@ namespace DataExchange.Save {
 		}
 		public bool EvaluateEquations {
 			get {
-				// Text saved as images forces evaluation off, whatever the checkbox shows.
-				if (cbImageForText.Checked) { return false; }
+				// Formulas saved as images force evaluation off, whatever the disabled checkbox shows.
+				if (cbImageForMath.Checked) { return false; }
 				return cbEvaluateEquations.Checked;
 			}
 		}
