@@ -28,7 +28,7 @@ namespace DataExchange.Save {
 		}
 		void PnlOptionsPaint(object sender, PaintEventArgs e) {
 			// Draws a light gray separator along the bottom edge of the options panel.
-			e.Graphics.DrawLine(new Pen(Color.LightGray), 0, pnlOptions.Height - 1, pnlOptions.Width, pnlOptions.Height - 1);
+			e.Graphics.DrawLine(Pens.LightGray, 0, pnlOptions.Height - 1, pnlOptions.Width, pnlOptions.Height - 1);
 			base.OnPaint(e);
 
 		}
