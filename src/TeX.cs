@@ -598,9 +598,9 @@ namespace DataExchange
                         {
                             // Third argument is the order n, printed as d^n over d x^n.
                             sb.Append(@"\frac{\mathrm d^{"
-                                + Converter(termParts[2]) + "}}{\\mathrm d^{"
-                                + Converter(termParts[1]) + "^{"
-                                + Converter(termParts[2]) + "}}} {"
+                                + Converter(termParts[2]) + "}}{\\mathrm d {"
+                                + Converter(termParts[1]) + "}^{"
+                                + Converter(termParts[2]) + "}} {"
                                 + Converter(termParts[0])
                                 + "}");
                         }
@@ -943,11 +943,12 @@ namespace DataExchange
         /// <summary>
         /// Backslash has to be escaped first; doing it later would double the backslashes added by
         /// the other replacements. Braces are escaped before the replacements below add their own
-        /// braces.
+        /// braces. A backslash prints in text and in math, and the control symbol \/ after it keeps
+        /// a following space.
         /// </summary>
         public static string ReplaceSymbols(string name)
         {
-            name = name.Replace(@"\", @"\\");
+            name = name.Replace(@"\", @"\ensuremath\backslash\/");
             name = name.Replace(@"{", @"\{");
             name = name.Replace(@"}", @"\}");
             name = name.Replace(@"_", @"\_");
@@ -969,7 +970,7 @@ namespace DataExchange
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(@"\begin{tabular}{@{}rl}");
-            sb.AppendLine(@"\adjustbox{valign=t}{$ " + Converter(leftSide) + " " + operatorSymbol + @" $}");
+            sb.AppendLine(@"\adjustbox{valign=t}{$ " + Converter(leftSide) + " " + operatorSymbol + @" $} &");
             sb.AppendLine(@"\adjustbox{valign=t}{$ " + Converter(rightSide) + @" $}");
             sb.Append(@"\end{tabular}");
             return sb.ToString();

@@ -25,11 +25,14 @@ public class SaveTests : Host
     {
         RegionBase text = new RegionBase("text", "50% of $x_1 & {y}\rnext") {
             Font = new Font(FontFamily.GenericSansSerif, 10f, FontStyle.Bold), TextColor = Color.Red, Border = true };
-        string tex = File.ReadAllText(Save(".tex", "mathenum=true", true, text, Math("x arth(1)"), Math("i 1 k 2 for(4)"), new RegionBase("area", null), new RegionBase("picture", null)));
+        string tex = File.ReadAllText(Save(".tex", "mathenum=true", true, text, Math("x arth(1)"), Math("i 1 k 2 for(4)"), new RegionBase("area", null), new RegionBase("picture", null),
+            Math("y x n diff(3)"), Math("a\\b 1 2 line(2) :")));
 
         Assert.Contains(@"\framebox{\textcolor[HTML]{FF0000}{\textbf{50\% of \$x\_1 \& \{y\}\newline", tex);
         Assert.Contains(@"\operatorname{arctanh} \left( x \right)", tex);
         Assert.Contains(@"& \operatorname{for} \:\, i\,,\,1\,,\,k\\& \quad 2\\", tex);
+        Assert.Contains(@"\frac{\mathrm d^{n}}{\mathrm d {x}^{n}} {y}", tex);
+        Assert.Contains(@"\adjustbox{valign=t}{$ a\ensuremath\backslash\/b  \defeq  $} &", tex);
         Assert.Contains(@"\includegraphics[max width=\textwidth]{sheet/3.png}", tex);
         Assert.Contains(@"\includegraphics[max width=\textwidth]{sheet/4.png}", tex);
         Assert.True(File.Exists(Path.Combine(Folder, "sheet", "3.png")) && File.Exists(Path.Combine(Folder, "sheet", "4.png")));
