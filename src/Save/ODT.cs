@@ -81,6 +81,7 @@ namespace DataExchange.Save {
 						"<text:p><draw:frame draw:name=\"Image {0}\" text:anchor-type=\"as-char\" svg:width=\"{1:0.00}cm\" svg:height=\"{2:0.00}cm\">"
 						+ "<draw:image xlink:href=\"Pictures/{0}.png\" xlink:type=\"simple\" xlink:show=\"embed\" xlink:actuate=\"onLoad\"/>"
 						+ "</draw:frame></text:p>", name, bmp.Width * 2.54 / 96, bmp.Height * 2.54 / 96));
+					bmp.Dispose();
 				}
 			}
 			content.Append("</office:text></office:body></office:document-content>");

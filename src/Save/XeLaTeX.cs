@@ -336,8 +336,10 @@ namespace DataExchange.Save {
 								// Image files are named after the region index, so a second export
 								// overwrites pictures in the same folder.
 								string picname = enumerator.CurrentIndex + ".png";
-								Bitmap bmp = new Bitmap(enumerator.Current.DrawToBitmap().Unwrap<Bitmap>());
-								bmp.Save(picdirpath + picname, ImageFormat.Png);
+								using (Bitmap drawn = enumerator.Current.DrawToBitmap().Unwrap<Bitmap>())
+								using (Bitmap bmp = new Bitmap(drawn)) {
+									bmp.Save(picdirpath + picname, ImageFormat.Png);
+								}
 
 								file.WriteLine(@"\begin{figure}[h!]");
 								file.WriteLine(@" \includegraphics[max width=\textwidth]{" + picdirpath1 + picname + "}");
@@ -350,8 +352,10 @@ namespace DataExchange.Save {
 						default: // pic
 							Directory.CreateDirectory(picdirpath);
 							string picname1 = enumerator.CurrentIndex + ".png";
-							Bitmap bmp1 = new Bitmap(enumerator.Current.DrawToBitmap().Unwrap<Bitmap>());
-							bmp1.Save(picdirpath + picname1, ImageFormat.Png);
+							using (Bitmap drawn = enumerator.Current.DrawToBitmap().Unwrap<Bitmap>())
+							using (Bitmap bmp1 = new Bitmap(drawn)) {
+								bmp1.Save(picdirpath + picname1, ImageFormat.Png);
+							}
 
 							file.WriteLine(@"\begin{figure}[h!]");
 							file.WriteLine(@" \begin{center}");
