@@ -41,7 +41,6 @@ namespace DataExchange
             // next root. When the array holds several roots, the rightmost one is appended first.
             for (int i = terms.Length - 1; i >= 0; i -= level, i--)
             {
-                level = 0;
                 string term = terms[i].Text;
                 Term[][] termParts = Expression.Split(terms, i, out level);
                 if (terms[i].Type == TermType.Operator)
@@ -247,7 +246,7 @@ namespace DataExchange
                         // two final arguments are dimensions, not cells. A value that is not
                         // numeric makes Convert.ToInt32 throw, and zero makes the modulo below
                         // throw DivideByZeroException.
-                        int row = Convert.ToInt32(termParts[termParts.Length - 1][0].Text); // number of rows
+                        int column = Convert.ToInt32(termParts[termParts.Length - 1][0].Text); // number of columns
 
                         // loop and elements
                         for (int r = 0; r < termParts.Length - 2; r++)
@@ -255,11 +254,11 @@ namespace DataExchange
                             sb.Append(Converter(termParts[r]));
                             if (r != termParts.Length - 3) 
                             {
-                                // Closes a row after every "row" elements. For example, with row =
+                                // Closes a row after every "column" elements. For example, with column =
                                 // 2 and four cells a, b, c, d, the rows are [a b] and [c d]. No
                                 // separator follows the last cell (index Length - 3), so the table
-                                // closes cleanly at line 239.
-                                if ((r + 1) % row == 0) 
+                                // closes cleanly after the loop.
+                                if ((r + 1) % column == 0) 
                                 {
                                     sb.Append("</mtd></mtr><mtr><mtd>");
                                 } 
