@@ -889,28 +889,28 @@ namespace DataExchange
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < s.Length; i++)
             {
-                int x = (int)s[i];
+                int x = s[i];
                 if (x >= 913 && x <= 937) // uppercase
                 {
                     // Indexed by the offset from 913. The empty entry falls at 930, a code point
                     // with no capital letter, so the array stays aligned for the letters after it.
-                    string[] finalLetter = new string[] {
+                    string[] letters = new string[] {
                         @"\mathrm{A}", @"\mathrm{B}", @"\Gamma", @"\Delta", @"\mathrm{E}",
                         @"\mathrm{Z}", @"\mathrm{H}", @"\Theta", @"\mathrm{I}", @"\mathrm{K}", @"\Lambda",
                         @"\mathrm{M}", @"\mathrm{N}", @"\Xi", @"\mathrm{O}", @"\Pi", @"\mathrm{P}", @"",
                         @"\Sigma", @"\mathrm{T}", @"\Upsilon", @"\Phi", @"\mathrm{X}", @"\Psi", @"\Omega" };
-                    sb.Append("{" + finalLetter[x - 913] + "}");
+                    sb.Append("{" + letters[x - 913] + "}");
                 }
                 else if (x >= 945 && x <= 969) // lowercase
                 {
                     // Indexed by the offset from 945, so position 17 at 962 is the final sigma,
                     // set here as \varsigma.
-                    string[] finalLetter = new string[] {
+                    string[] letters = new string[] {
                         @"\alpha", @"\beta", @"\gamma", @"\delta", @"\varepsilon",@"\zeta",
                         @"\eta", @"\theta",@"\iota", @"\kappa", @"\lambda",@"\mu", @"\nu",
                         @"\xi",@"\omicron", @"\pi",@"\rho", @"\varsigma",@"\sigma",@"\tau",
                         @"\upsilon", @"\phi",@"\chi",@"\psi", @"\omega" };
-                    sb.Append("{" + finalLetter[x - 945] + "}");
+                    sb.Append("{" + letters[x - 945] + "}");
                 }
                 else
                 {
