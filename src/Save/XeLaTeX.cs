@@ -22,7 +22,7 @@ namespace DataExchange.Save {
 		/// </summary>
 		public static bool SaveFile(Stream stream, RegionsEnumerator enumerator, FileContext context) {
 
-			// Defaults are German-free English (1), the ":=" style definition symbol (0) and
+			// Defaults are English (1), the ":=" style definition symbol (0) and
 			// unnumbered equations.
 			int dsymb = 0;
 			int lang = 1;
@@ -244,16 +244,16 @@ namespace DataExchange.Save {
 
 
 				// Create an dir named as smath file and save images in it.
-				string[] fullpathwithoutext = context.FileName.Split(Path.DirectorySeparatorChar);
+				string[] pathsegments = context.FileName.Split(Path.DirectorySeparatorChar);
 				// The last path segment loses its last four characters, assumed to be a dot and a
 				// three-letter extension. For "a\b\sheet.abc", subdirname is "sheet" and
 				// picdirpath is "a\b\sheet\".
-				string subdirname = fullpathwithoutext[fullpathwithoutext.Length - 1].Remove(fullpathwithoutext[fullpathwithoutext.Length - 1].Length - 4, 4);
+				string subdirname = pathsegments[pathsegments.Length - 1].Remove(pathsegments[pathsegments.Length - 1].Length - 4, 4);
 				string picdirname = subdirname + Path.DirectorySeparatorChar;
 				string picdirpath = context.FileName.Remove(context.FileName.Length - (4 + subdirname.Length), 4 + subdirname.Length) + picdirname;
 				// LaTeX paths use forward slashes and are relative, so the .tex file must sit in
 				// the same folder as the picture directory.
-				string picdirpath1 = subdirname + "/";
+				string picdirtexpath = subdirname + "/";
 
 
 				string mathformatting = enumf ? "equation" : "equation*";
@@ -342,7 +342,7 @@ namespace DataExchange.Save {
 								}
 
 								file.WriteLine(@"\begin{figure}[h!]");
-								file.WriteLine(@" \includegraphics[max width=\textwidth]{" + picdirpath1 + picname + "}");
+								file.WriteLine(@" \includegraphics[max width=\textwidth]{" + picdirtexpath + picname + "}");
 								file.WriteLine(@"\end{figure}");
 								file.WriteLine(@"%%%");
 							}
@@ -353,13 +353,13 @@ namespace DataExchange.Save {
 							Directory.CreateDirectory(picdirpath);
 							string picname1 = enumerator.CurrentIndex + ".png";
 							using (Bitmap drawn = enumerator.Current.DrawToBitmap().Unwrap<Bitmap>())
-							using (Bitmap bmp1 = new Bitmap(drawn)) {
-								bmp1.Save(picdirpath + picname1, ImageFormat.Png);
+							using (Bitmap bmp = new Bitmap(drawn)) {
+								bmp.Save(picdirpath + picname1, ImageFormat.Png);
 							}
 
 							file.WriteLine(@"\begin{figure}[h!]");
 							file.WriteLine(@" \begin{center}");
-							file.WriteLine(@"  \includegraphics[max width=\textwidth]{" + picdirpath1 + picname1 + "}");
+							file.WriteLine(@"  \includegraphics[max width=\textwidth]{" + picdirtexpath + picname1 + "}");
 							file.WriteLine(@"  \caption{Type figure caption here}");
 							// The label reuses the region index, giving each figure a unique fig:
 							// key.
