@@ -55,7 +55,7 @@ namespace DataExchange
 
         public void Dispose() { }
         
-        #region Properties (1) 
+        #region IPluginHandleEvaluation Members
 
         public TermInfo[] GetTermsHandled(SessionProfile sessionProfile)
         {
@@ -75,7 +75,7 @@ namespace DataExchange
             	global::DataExchange.Import.ODS.GetTermInfos_4(sessionProfile)
             };
         }
-        #endregion Properties 
+        #endregion
         #endregion
         #endregion
 
